@@ -108,9 +108,6 @@ namespace Aardstart
 			python_stdout = new System.IO.MemoryStream();
 			python.SetStandardOutput(python_stdout);
 
-			// Site must be imported before the clr calls below, which add the assemblies.
-			python.Import("Site"); // include iron.python library
-
 			__execute__("import clr");
 			__execute__("clr.AddReference('FractalTerrainDemo')");
 			__execute__("from FractalTerrainDemo import *");
@@ -131,7 +128,7 @@ namespace Aardstart
 
 			// if something goes wrong with your scripts just execute:
 			// reload() to react on the changes and start everything from scratch again
-			__execute__("def reload(): execfile('commands.py')");
+			__execute__("def reload(): exec(open('commands.py', 'rb').read(), globals())");
 
 			// load our scripts
 			__execute__("reload()");
@@ -160,7 +157,7 @@ namespace Aardstart
 				python_stdout.Write(data, 0, data.Length);
 				try {
 					// force printing of new prompt
-					python.ExecuteToConsole("print"); 
+					python.ExecuteToConsole("print()");
 				} catch(Exception e2) {
 					System.Console.WriteLine("unexpected Exception: " + e2);
 				}
@@ -170,7 +167,7 @@ namespace Aardstart
 			// Backslashes are escaped before quotes; the other order would double the backslashes
 			// the quote escaping adds. A null string prints as an empty line.
 			string escaped = (s ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
-			__execute__("print '''" + escaped + "'''");
+			__execute__("print('''" + escaped + "''')");
 		}
 	}
 	public class WrapKernel
@@ -259,14 +256,14 @@ namespace Aardstart
 			FractalTerrain2 ft = new FractalTerrain2(order);
 			ft.global_weight = 0.3f;
 			ft.delta         = 0.5f;
-			FractalTerrainDemo.Mesh mesh = ft.mesh;
+			FractalTerrainDemo.Mesh mesh = ft.get_mesh();
 			
 			MeshNode node = new MeshNode("terrain");
 			// Shifts the terrain by half its extent (max * delta on each axis) so it is centred at
 			// the origin; with order 8 and delta 0.5 that is 128 * 0.5 = 64.
 			node.transformation.Translate(new Microsoft.DirectX.Vector3(-max * ft.delta, -max * ft.delta, 0));
 			node.transformation.Multiply(Microsoft.DirectX.Matrix.RotationX(- (float)(Math.PI / 2)));
-			node.mesh = mesh;
+			node.set_mesh(mesh);
 
 			node.setup.append_function(
 				"shading",
@@ -366,7 +363,7 @@ namespace Aardstart
 								device.RenderState.TextureFactor = key;
 							};
 					MeshNode b = new MeshNode("bump");
-					b.mesh = m;
+					b.set_mesh(m);
 
 					renderer.scenegraph.children.Add(b);
 					renderer.scene["bump"] = b;
@@ -396,7 +393,7 @@ namespace Aardstart
 			node.transformation.Multiply(Microsoft.DirectX.Matrix.Scaling(4, 2, 4));
 			node.transformation.Multiply(Microsoft.DirectX.Matrix.Translation(new Microsoft.DirectX.Vector3(0, 0, (float)radius)));
 			node.transformation.Multiply(Microsoft.DirectX.Matrix.RotationY((float)angle));
-			node.mesh = templ;
+			node.set_mesh(templ);
 
 			node.setup.append_function(
 				"no texture",
