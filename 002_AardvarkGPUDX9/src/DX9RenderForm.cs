@@ -25,6 +25,9 @@ namespace Aardvark.GPU.DX9
             // Lets Escape reach the form even when a child control has focus.
             KeyPreview = true;
             KeyDown += new KeyEventHandler(DX9RenderForm_KeyDown);
+            // A click takes the keyboard focus: under Mono it does not move by itself from another
+            // form's text box to a form without focusable controls.
+            MouseDown += delegate { Focus(); };
 
             this.Width = 800;
             this.Height = 600;

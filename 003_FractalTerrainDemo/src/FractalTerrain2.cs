@@ -52,7 +52,8 @@ namespace FractalTerrainDemo
             int number_of_sides = (int) Math.Pow(2, n);
             this.global_weight = (float) 0.09;
             this.grid_size = number_of_sides + 1;
-            this.delta = 1;
+            // The grid spans [0,1] in x and y.
+            this.delta = 1.0f / number_of_sides;
             this.vertices = new V3f[grid_size * grid_size];
             this.normals = new V3f[vertices.Length];
             // The generator is unseeded, so every instance builds a different terrain.
@@ -115,14 +116,16 @@ namespace FractalTerrainDemo
 
             float length = delta * max_index;
 
+            // The center is set before subdividing with a nonzero x, so insert_vertex sees it as
+            // existing and does not replace it. With n = 0 its index is that of corner (0,0), which
+            // is written after it.
+            vertices[index(max_index / 2, max_index/ 2)] = new V3f(length/2, length / 2, -0.1f);
+
             // create corner vertices
             vertices[index(0, 0)] = new V3f(0, 0, z1);
             vertices[index(max_index, 0)] = new V3f(length, 0, z2);
             vertices[index(max_index, max_index)] = new V3f(length, length, z3);
             vertices[index(0, max_index)] = new V3f(0, length, z4);
-            // The center is set before subdividing with a nonzero x, so insert_vertex sees it as
-            // existing and does not replace it.
-            vertices[index(max_index / 2, max_index/ 2)] = new V3f(length/2, length / 2, -0.1f);
             
             // Random corner heights drive the interpolation, but the corners themselves are then
             // forced to -0.1 like every border vertex.

@@ -128,7 +128,7 @@ namespace FractalTerrainDemo {
 
             mirror.vertexArray = new V3f[]{new V3f(-big, 0, big), new V3f(big, 0, big), new V3f(big, 0, -big), new V3f(-big, 0, -big)};
 			mirror.indexArray = new int[] { 0, 1, 2, 0, 2, 3 };
-			mirror.primitiveMode = PrimitiveMode.QuadList;
+			mirror.primitiveMode = PrimitiveMode.TriangleList;
 
             mirror.normalArray = new V3f[4];
 

@@ -64,12 +64,23 @@ namespace FractalTerrainDemo
         }
 
         /// <summary>
-        /// Only flags the kernel for redrawing; the mesh is never put into the geometry list, so
-        /// Render draws nothing it adds.
+        /// Puts the mesh into the geometry list as a geometry set, which Render draws from then on,
+        /// and flags the kernel for redrawing.
         /// </summary>
         public void add_geometry(Mesh mesh)
         {
             Device device = DX9Device.Device;
+
+            DX9SimpleGeometricSet set = new DX9SimpleGeometricSet();
+            set.PrimitiveMode = mesh.primitiveMode;
+            set.Positions = mesh.vertexArray;
+            set.Normals = mesh.normalArray;
+            set.Colors = mesh.colorArray;
+            set.Indices = mesh.indexArray;
+            if (mesh.is_textured()) {
+                set.TexCoords0 = mesh.textureCoordinates;
+            }
+            geometry.Add(set);
 
             Aardvark.Kernel.NeedProcessing = true;
         }
