@@ -8,13 +8,9 @@ using Microsoft.Scripting.Hosting;
 
 namespace IronPython.Hosting {
     public class PythonEngine {
-        private ScriptEngine m_engine = Python.CreateEngine();
+        private ScriptRuntime m_runtime = Python.CreateRuntime();
         private ScriptScope m_scope;
         private IDictionary<string, object> m_globals = new Dictionary<string, object>();
-
-        public PythonEngine() {
-            m_scope = m_engine.CreateScope(m_globals);
-        }
 
         /// <summary>
         /// The dictionary behind the global scope the statements run in.
@@ -24,7 +20,7 @@ namespace IronPython.Hosting {
         }
 
         public void SetStandardOutput(Stream stream) {
-            m_engine.Runtime.IO.SetOutput(stream, Encoding.Default);
+            m_runtime.IO.SetOutput(stream, Encoding.Default);
         }
 
         /// <summary>
@@ -32,7 +28,11 @@ namespace IronPython.Hosting {
         /// error is thrown to the caller.
         /// </summary>
         public void ExecuteToConsole(string text) {
-            m_engine.CreateScriptSourceFromString(text, SourceCodeKind.InteractiveCode).Execute(m_scope);
+            // Python starts on first use: its sys.stdout keeps the encoding of the output set then.
+            if (m_scope == null) {
+                m_scope = m_runtime.GetEngine("py").CreateScope(m_globals);
+            }
+            m_scope.Engine.CreateScriptSourceFromString(text, SourceCodeKind.InteractiveCode).Execute(m_scope);
         }
     }
 }
