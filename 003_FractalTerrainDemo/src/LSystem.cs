@@ -224,7 +224,9 @@ namespace FractalTerrainDemo
 
       Console.WriteLine("Going back to iterationdepth " + iterationDepth);
 
-      currentWord = iterationHistory[iterationDepth];
+      // After the decrement the depth counts the words up to the previous one, the last of which
+      // is at that count less one.
+      currentWord = iterationHistory[iterationDepth - 1];
       Console.WriteLine("New Word: " + currentWord);
     }
 
@@ -241,6 +243,8 @@ namespace FractalTerrainDemo
     }
     public void start()
     {
+      // The history restarts with the starting word, so that iterate_back stays within this run.
+      iterationHistory.Clear();
       currentWord = startingWord;
       iterationDepth = 0;
       addWord(currentWord);
