@@ -93,7 +93,22 @@ namespace FractalTerrainDemo {
 
         // compile the mesh into DX geometry set
         private void compile() {
-            geometry = new DX9SimpleGeometricSet();
+            geometry = compile_geometry(mesh);
+
+            if (mesh.has_setup()) {
+                // The mesh setup is installed during the first draw, after setup.apply has already
+                // run, so it takes effect from the next frame.
+                setup.replace_function("setup", mesh.setup);
+            }
+
+            compiled = true;
+        }
+
+        /// <summary>
+        /// The mesh's arrays as a DX geometry set; TerrainRenderer draws its meshes through it too.
+        /// </summary>
+        public static DX9SimpleGeometricSet compile_geometry(Mesh mesh) {
+            DX9SimpleGeometricSet geometry = new DX9SimpleGeometricSet();
             geometry.PrimitiveMode = mesh.primitiveMode;
 
             geometry.Positions = mesh.vertexArray;
@@ -114,13 +129,7 @@ namespace FractalTerrainDemo {
                 }
             }
 
-            if (mesh.has_setup()) {
-                // The mesh setup is installed during the first draw, after setup.apply has already
-                // run, so it takes effect from the next frame.
-                setup.replace_function("setup", mesh.setup);
-            }
-
-            compiled = true;
+            return geometry;
         }
     }
 

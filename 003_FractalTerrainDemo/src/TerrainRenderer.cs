@@ -71,16 +71,7 @@ namespace FractalTerrainDemo
         {
             Device device = DX9Device.Device;
 
-            DX9SimpleGeometricSet set = new DX9SimpleGeometricSet();
-            set.PrimitiveMode = mesh.primitiveMode;
-            set.Positions = mesh.vertexArray;
-            set.Normals = mesh.normalArray;
-            set.Colors = mesh.colorArray;
-            set.Indices = mesh.indexArray;
-            if (mesh.is_textured()) {
-                set.TexCoords0 = mesh.textureCoordinates;
-            }
-            geometry.Add(set);
+            geometry.Add(MeshNode.compile_geometry(mesh));
 
             Aardvark.Kernel.NeedProcessing = true;
         }
