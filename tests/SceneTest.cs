@@ -78,6 +78,18 @@ namespace Tests
 
             Exception e = Assert.Throws<Exception>(delegate { indexed.PrimitiveMode = (PrimitiveMode)42; });
             Assert.AreEqual("Undefined PrimitiveMode", e.Message);
+
+            // Marked before its first draw, then drawn again without its normals.
+            DX9SimpleGeometricSet lit = new DX9SimpleGeometricSet();
+            lit.Positions = new V3f[3];
+            lit.Normals = new V3f[3];
+            lit.UpdatePositions();
+            lit.UpdateNormals();
+            lit.Render();
+            Assert.AreEqual(new short[] { 0, 1, 0xFF }, device.VertexDeclaration.Declaration.Select(element => element.Stream));
+            lit.Normals = null;
+            lit.Render();
+            Assert.AreEqual(new short[] { 0, 0xFF }, device.VertexDeclaration.Declaration.Select(element => element.Stream));
         }
 
         [Test]

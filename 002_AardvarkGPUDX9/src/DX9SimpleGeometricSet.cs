@@ -259,18 +259,17 @@ namespace Aardvark.GPU.DX9 {
 
         /// <summary>
         /// Lazily (re)creates GPU buffers for each present attribute, rebuilds the vertex
-        /// declaration when any buffer was created, then recomputes the primitive count on every
-        /// call.
+        /// declaration when any buffer was created or dropped, then recomputes the primitive count
+        /// on every call.
         /// </summary>
         private void CheckBuffers() {
             Boolean createDeclaration = false;
 
             if(this.HasIndices) {
-                // A dirty flag drops the old buffer so the block below re-uploads the array; the
-                // buffer must already exist, i.e. this attribute was rendered once before being
-                // marked.
+                // A dirty flag drops the old buffer, if one was made yet, so the block below
+                // re-uploads the array.
                 if(m_iaDirty) {
-                    m_iaBuffer.Dispose();
+                    m_iaBuffer?.Dispose();
                     m_iaBuffer = null;
                     m_iaDirty = false;
                 }
@@ -292,7 +291,7 @@ namespace Aardvark.GPU.DX9 {
 
             if(this.HasPositions) {
                 if(m_paDirty) {
-                    m_paBuffer.Dispose();
+                    m_paBuffer?.Dispose();
                     m_paBuffer = null;
                     m_paDirty = false;
                 }
@@ -310,7 +309,7 @@ namespace Aardvark.GPU.DX9 {
 
             if(this.HasNormals) {
                 if(m_naDirty) {
-                    m_naBuffer.Dispose();
+                    m_naBuffer?.Dispose();
                     m_naBuffer = null;
                     m_naDirty = false;
                 }
@@ -325,10 +324,17 @@ namespace Aardvark.GPU.DX9 {
                     createDeclaration = true;
                 }
             }
+            else if(m_naBuffer != null) {
+                // An attribute set to null since the last render drops its buffer, and the
+                // declaration is rebuilt without its stream.
+                m_naBuffer.Dispose();
+                m_naBuffer = null;
+                createDeclaration = true;
+            }
 
             if(this.HasColors) {
                 if(m_caDirty) {
-                    m_caBuffer.Dispose();
+                    m_caBuffer?.Dispose();
                     m_caBuffer = null;
                     m_caDirty = false;
                 }
@@ -343,10 +349,15 @@ namespace Aardvark.GPU.DX9 {
                     createDeclaration = true;
                 }
             }
+            else if(m_caBuffer != null) {
+                m_caBuffer.Dispose();
+                m_caBuffer = null;
+                createDeclaration = true;
+            }
 
             if(this.HasTexCoords0) {
                 if(m_tc0aDirty) {
-                    m_tc0aBuffer.Dispose();
+                    m_tc0aBuffer?.Dispose();
                     m_tc0aBuffer = null;
                     m_tc0aDirty = false;
                 }
@@ -361,10 +372,15 @@ namespace Aardvark.GPU.DX9 {
                     createDeclaration = true;
                 }
             }
+            else if(m_tc0aBuffer != null) {
+                m_tc0aBuffer.Dispose();
+                m_tc0aBuffer = null;
+                createDeclaration = true;
+            }
 
             if(this.HasTexCoords1) {
                 if(m_tc1aDirty) {
-                    m_tc1aBuffer.Dispose();
+                    m_tc1aBuffer?.Dispose();
                     m_tc1aBuffer = null;
                     m_tc1aDirty = false;
                 }
@@ -378,6 +394,11 @@ namespace Aardvark.GPU.DX9 {
 
                     createDeclaration = true;
                 }
+            }
+            else if(m_tc1aBuffer != null) {
+                m_tc1aBuffer.Dispose();
+                m_tc1aBuffer = null;
+                createDeclaration = true;
             }
 
             // Stream numbers here must match the SetStreamSource slots used in Render.
@@ -409,6 +430,7 @@ namespace Aardvark.GPU.DX9 {
                 // The declaration end marker must be the last element.
                 elements.Add(VertexElement.VertexDeclarationEnd);
 
+                m_vertexDeclaration?.Dispose();
                 m_vertexDeclaration = new VertexDeclaration(DX9Device.Device, elements.ToArray());
             }
 

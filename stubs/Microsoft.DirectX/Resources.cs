@@ -57,7 +57,7 @@ namespace Microsoft.DirectX.Direct3D
             new VertexElement(0xFF, 0, (DeclarationType)17, DeclarationMethod.Default, DeclarationUsage.Position, 0);
     }
 
-    public class VertexDeclaration
+    public class VertexDeclaration : IDisposable
     {
         public VertexDeclaration(Device device, VertexElement[] elements)
         {
@@ -65,6 +65,7 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         public VertexElement[] Declaration { get; }
+        public void Dispose() { }
     }
 
     public class Texture
