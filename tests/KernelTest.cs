@@ -35,12 +35,13 @@ namespace Tests
         [Test]
         public void render_form_init_makes_the_device_and_escape_quits()
         {
-            DX9RenderForm shown = Loop.Run(delegate(DX9RenderForm form) {
+            bool made = false;
+            Loop.Run(delegate(DX9RenderForm form) {
+                made = form.Device == DX9Device.Device && form.Device.PresentationParameters.Windowed;
                 Loop.Raise(form, "OnKeyDown", new KeyEventArgs(Keys.Escape));
                 return false;
             }, 5);
-            Assert.AreSame(shown.Device, DX9Device.Device);
-            Assert.IsTrue(shown.Device.PresentationParameters.Windowed);
+            Assert.IsTrue(made);
         }
     }
 }

@@ -44,6 +44,13 @@ namespace Aardvark.GPU.DX9
                 {
                     components.Dispose();
                 }
+                // The device goes with the form, and the holder lets go of it unless another
+                // form's device has taken its place.
+                if (m_device != null)
+                {
+                    m_device.Dispose();
+                    if (DX9Device.Device == m_device) DX9Device.Device = null;
+                }
             }
             base.Dispose( disposing );
         }
@@ -190,7 +197,7 @@ namespace Aardvark.GPU.DX9
             catch (DirectXException d3de)
             {
                 MessageBox.Show(d3de.ErrorString);
-                return;
+                throw;
             }
         }
 

@@ -32,7 +32,8 @@ namespace Aardvark {
                 cycle.Interval = 10;
                 cycle.Tick += delegate {
                     CommandQueue.Process();
-                    if (NeedProcessing) {
+                    // A command may have closed the form, and with it disposed its device.
+                    if (NeedProcessing && !((Form)form).IsDisposed) {
                         NeedProcessing = false;
                         form.PreRender();
                         if (OnRendering != null) {

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace Microsoft.DirectX.Direct3D
 {
-    public class Device
+    public class Device : System.IDisposable
     {
         private readonly Texture[] textures = new Texture[8];
         private readonly VertexBuffer[] streams = new VertexBuffer[16];
@@ -35,6 +35,7 @@ namespace Microsoft.DirectX.Direct3D
         public void BeginScene() { }
         public void EndScene() { }
         public void Present() { }
+        public void Dispose() { }
 
         public void SetTexture(int stage, Texture texture) => textures[stage] = texture;
         public Texture GetTexture(int stage) => textures[stage];
