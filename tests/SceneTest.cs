@@ -138,13 +138,14 @@ namespace Tests
             Device device = Loop.Device();
             Camera camera = Camera.TopView;
             camera.apply(device);
-            // apply aims at (0,-1,0): the eye goes to the origin, that point onto the view's z axis.
+            // apply aims at lookAt: the eye goes to the origin, lookAt onto the view's z axis.
             assert_near(new Vector3(0, 0, 0), transform(new Vector3(0, 0, 10), device.Transform.View));
-            assert_near(new Vector3(0, 0, (float)Math.Sqrt(101)), transform(new Vector3(0, -1, 0), device.Transform.View));
+            assert_near(new Vector3(0, 0, 10), transform(new Vector3(0, 0, 0), device.Transform.View));
+            Assert.AreEqual("[0, 0, 0]", camera.lookAt.ToString());
             Assert.AreEqual(1 / Math.Tan(Math.PI / 8), device.Transform.Projection.M22, 1e-4);
 
             FractalTerrainDemo.Mesh frustum = camera.get_mesh();
-            Assert.AreEqual(PrimitiveMode.LineList, frustum.primitiveMode);
+            Assert.AreEqual(PrimitiveMode.TriangleList, frustum.primitiveMode);
             Assert.AreEqual(9, frustum.vertexArray.Length);
             Assert.AreEqual(24, frustum.indexArray.Length);
             Assert.AreEqual("[0, 0, 10]", frustum.vertexArray[0].ToString());

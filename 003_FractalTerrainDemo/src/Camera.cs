@@ -119,14 +119,13 @@ namespace FractalTerrainDemo
         }
 
         /// <summary>
-        /// Ignores the stored lookAt and up, aiming at (0,-1,0) and rebuilding up from that
+        /// Aims at the stored lookAt and ignores the stored up, rebuilding it from the view
         /// direction.
         /// </summary>
         public void apply(Device device) 
         {
 
 
-            lookAt = new V3f(0, -1, 0);
             V3f view = lookAt - pos;
             view.Normalize();
             // Two cross products give an up vector perpendicular to the view and tilted toward
@@ -183,7 +182,7 @@ namespace FractalTerrainDemo
                 indexArray = indices,
                 normalArray = new V3f[9],
                 colorArray = new C4b[9],
-                primitiveMode = Aardvark.Sdk.PrimitiveMode.LineList,
+                primitiveMode = Aardvark.Sdk.PrimitiveMode.TriangleList,
                 setup = delegate(Device device)
                 {
                     device.RenderState.FillMode = FillMode.WireFrame;
