@@ -105,8 +105,9 @@ namespace Tests
             functor.replace_function("d", delegate { calls.Add("d"); });
             Assert.IsTrue(functor.remove_function("c"));
             Assert.IsFalse(functor.remove_function("e"));
+            functor.replace_function("c", delegate { calls.Add("c back"); });
             functor.apply(null);
-            Assert.AreEqual(new[] { "b replaced", "a again", "d" }, calls);
+            Assert.AreEqual(new[] { "b replaced", "a again", "d", "c back" }, calls);
         }
 
         [Test]

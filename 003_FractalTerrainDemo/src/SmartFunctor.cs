@@ -27,9 +27,9 @@ namespace FractalTerrainDemo {
         }
         // remove a function of the name
         public bool remove_function(string name) {
-            // Only the list entry is removed; the name stays in register, so a later
-            // replace_function finds IndexOf -1 and throws.
-            return register.ContainsKey(name) ? funcs.Remove(register[name]) : false;
+            // The name leaves register with its list entry, so a later replace_function appends.
+            FSetup f;
+            return register.TryGetValue(name, out f) && register.Remove(name) && funcs.Remove(f);
         }
 
         // replace a funtion of this name, if the method is already registered,
