@@ -33,7 +33,7 @@ namespace Tests
             Assert.AreEqual(PrimitiveMode.TriangleList, mesh.primitiveMode);
             V3f[] v = mesh.vertexArray;
             Assert.AreEqual("[0.5, 2, 0.5]", v[4].ToString());
-            Assert.AreEqual(8 + 3, mesh.indexArray[36 + 3]);
+            Assert.AreEqual(8 + 2, mesh.indexArray[36 + 3]);
             // Each box's bottom square centres on where the turtle stood, its top where it went.
             double s = 2 * Math.Sin(22 * Math.PI / 180), c = 2 * Math.Cos(22 * Math.PI / 180);
             assert_near(0, 2, centre(v, 8));

@@ -455,7 +455,7 @@ namespace FractalTerrainDemo
 
         obj.triangleIndices = new int[]{
           0, 1, 2,
-          3, 4, 0,
+          2, 3, 0,
           0, 1, 5,
           5, 4, 0,
           1, 5, 6,
@@ -490,7 +490,7 @@ namespace FractalTerrainDemo
           new V3f(-dim, 0, 0),
           new V3f(0, 0, dim),
           new V3f(dim, 0, 0),
-          new V3f(-dim, 0, -dim)
+          new V3f(0, 0, -dim)
         };
         obj.colors = new C4b[obj.vertices.Length];
         for (int i = 0; i < obj.colors.Length; i++)
