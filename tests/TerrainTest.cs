@@ -28,7 +28,7 @@ namespace Tests
             V3f[] v = mesh.vertexArray;
             V3f normal = new V3f((v[5].Z - v[7].Z) / 0.5f, (v[1].Z - v[11].Z) / 0.5f, 1).Normalized();
             Assert.AreEqual(normal.ToString(), mesh.normalArray[6].ToString());
-            Assert.AreEqual(new[] { 2 / 5f, 1 / 5f }, new[] { mesh.textureCoordinates[7].X, mesh.textureCoordinates[7].Y });
+            Assert.AreEqual(new[] { 2 / 4f, 1 / 4f }, new[] { mesh.textureCoordinates[7].X, mesh.textureCoordinates[7].Y });
         }
 
         [Test]

@@ -116,6 +116,10 @@ namespace FractalTerrainDemo
 
             float length = delta * max_index;
 
+            // A new run starts from an empty grid, as insert_vertex takes x = 0 for a vertex not
+            // made yet.
+            Array.Clear(vertices, 0, vertices.Length);
+
             // The center is set before subdividing with a nonzero x, so insert_vertex sees it as
             // existing and does not replace it. With n = 0 its index is that of corner (0,0), which
             // is written after it.
@@ -272,9 +276,8 @@ namespace FractalTerrainDemo
                 for (int i = 0; i < grid_size; i++)
                 {
 
-                    // Dividing by grid_size, not grid_size-1, means the last row and column end
-                    // short of 1.
-                    textureCoordinates[co++] = new V2f((float)i / grid_size, (float)j / grid_size);
+                    // The last row and column reach 1, so the texture spans the whole grid.
+                    textureCoordinates[co++] = new V2f((float)i / (grid_size - 1), (float)j / (grid_size - 1));
                 }
             }
         }
