@@ -52,13 +52,16 @@ namespace Tests
         {
             FractalTerrain2 ft = new FractalTerrain2(1);
             for (int i = 0; i < ft.vertices.Length; i++) ft.vertices[i].Z = 0.5f;
+            ft.vertices[0].Z = 0.25f;
             ft.vertices[8].Z = 1;
             TextureGenerator generator = new TextureGenerator(ft);
             generator.TileResolution = 8;
             Bitmap tile = generator.generate_texture(0, 0);
             Assert.AreEqual(new Size(8, 8), tile.Size);
-            // Four bands up to the highest point 1: height 0.5 tops the grass band, 0.75 the rock's.
-            Assert.AreEqual(ground("grass").ToArgb(), tile.GetPixel(0, 0).ToArgb());
+            // Four bands from the lowest point 0.25 to the highest 1: 0.25 tops the dust band, 0.5
+            // the grass band, 0.75 the rock's.
+            Assert.AreEqual(ground("dust").ToArgb(), tile.GetPixel(0, 0).ToArgb());
+            Assert.AreEqual(ground("grass").ToArgb(), tile.GetPixel(4, 4).ToArgb());
             Assert.AreEqual(ground("rock").ToArgb(), tile.GetPixel(7, 7).ToArgb());
 
             string small = Path.Combine(Path.GetTempPath(), "small.bmp");

@@ -138,13 +138,14 @@ namespace FractalTerrainDemo
 
 
 
-            // The bands cover 0 to maxHeight, so terrain below zero gives dust a weight below one.
+            // The upper bounds of the bands run from minHeight to maxHeight, so the weights of
+            // neighbouring bands add up to one at every height of the terrain.
             float maxDistributionHeight = terrain.maxHeight;
 
-            // Four equal bands: with a max height of 0.4 each band is 0.1 high.
-            float rangeHeights = maxDistributionHeight / filenames.Length;
+            // Four equal bands: with heights from 0.1 to 0.4 each band is 0.1 high.
+            float rangeHeights = (maxDistributionHeight - terrain.minHeight) / (filenames.Length - 1);
 
-            float startHeight = 0;
+            float startHeight = terrain.minHeight - rangeHeights;
             for (int i = 0; i < filenames.Length; i++)
             {
                 this.addTerrainType(filenames[i], startHeight, startHeight + rangeHeights);
@@ -174,6 +175,7 @@ namespace FractalTerrainDemo
             // assumes that size.
             if (b.Width != terrainTypResolution || b.Height != terrainTypResolution)
             {
+                b.Dispose();
                 throw new InvalidCallException("The Bitmap " + terrainTyp +
                     " has not a valid resolution! (" + tileResolution + ")");
             }
