@@ -157,10 +157,11 @@ namespace FractalTerrainDemo
             // Float division because s_cameraSpeed is a float; an int divisor would drop every
             // step below one notch to zero.
             s_cameraDistance += e.Delta / s_cameraSpeed;
-            // Keeps the camera from passing through the origin to the other side.
-            if (s_cameraDistance < 0)
+            // Keeps the camera in front of the origin: a step that would reach it or pass through
+            // to the other side is undone.
+            if (s_cameraDistance <= 0)
             {
-                s_cameraDistance = 0;
+                s_cameraDistance -= e.Delta / s_cameraSpeed;
             }
 
             // activate 3D rendering
