@@ -24,31 +24,31 @@ namespace FractalTerrainDemo
         private List<ISimpleGeometricSet> geometry;
 
         // high precision timer
-        private HighPerfTimer s_timer;
+        private HighPerfTimer m_timer;
 
         // rotation parameters
-        private float s_yaw = 0;
+        private float m_yaw = 0;
         /// <summary>
         /// Yaw and pitch are radians fed straight to RotationYawPitchRoll; neither is clamped, so
         /// repeated dragging keeps adding.
         /// </summary>
-        private float s_pitch = 0;
-        private bool s_leftMouseDown = false;
-        private Point s_lastMouseLocation = System.Drawing.Point.Empty;
+        private float m_pitch = 0;
+        private bool m_leftMouseDown = false;
+        private Point m_lastMouseLocation = System.Drawing.Point.Empty;
 
         // camera settings
-        private float s_cameraDistance = 8;
+        private float m_cameraDistance = 8;
         /// <summary>
         /// Divides the wheel delta, so one standard notch of 120 moves the camera by 0.24 units.
         /// </summary>
-        private float s_cameraSpeed = 500;
+        private float m_cameraSpeed = 500;
         
         public TerrainRenderer()
         {
             geometry = new List<ISimpleGeometricSet>();
 
-            s_timer = new HighPerfTimer();
-            s_timer.Start();
+            m_timer = new HighPerfTimer();
+            m_timer.Start();
             
             fillmode = FillMode.Solid;
         }
@@ -84,8 +84,8 @@ namespace FractalTerrainDemo
             device.Transform.Projection = Microsoft.DirectX.Matrix.PerspectiveFovLH((float)(Math.PI / 4), Aardvark.Kernel.RenderForm.AspectRatio, 1.0f, 100.0f);
             // The camera sits on the +Z axis looking back at the origin, so a larger distance
             // zooms out.
-            device.Transform.View = Microsoft.DirectX.Matrix.LookAtLH(new Microsoft.DirectX.Vector3(0.0f, 0.0f, s_cameraDistance), new Microsoft.DirectX.Vector3(0.0f, 0.0f, 0.0f), new Microsoft.DirectX.Vector3(0.0f, 1.0f, 0.0f));
-            device.Transform.World = Microsoft.DirectX.Matrix.RotationYawPitchRoll(s_yaw, s_pitch, 0);
+            device.Transform.View = Microsoft.DirectX.Matrix.LookAtLH(new Microsoft.DirectX.Vector3(0.0f, 0.0f, m_cameraDistance), new Microsoft.DirectX.Vector3(0.0f, 0.0f, 0.0f), new Microsoft.DirectX.Vector3(0.0f, 1.0f, 0.0f));
+            device.Transform.World = Microsoft.DirectX.Matrix.RotationYawPitchRoll(m_yaw, m_pitch, 0);
 
             // ... and turn on the lights...
             device.RenderState.Lighting = true;
@@ -116,31 +116,31 @@ namespace FractalTerrainDemo
         {
             if (e.Button == MouseButtons.Left)
             {
-                s_leftMouseDown = true;
+                m_leftMouseDown = true;
                 // Remembering the press point lets the first move measure from here rather than
                 // from a stale position.
-                s_lastMouseLocation = e.Location;
+                m_lastMouseLocation = e.Location;
             }
         }
 
         public void MouseMove(object sender, MouseEventArgs e)
         {
-            if (s_leftMouseDown)
+            if (m_leftMouseDown)
             {
                 // Movement is relative to the last event, not to the press point, so each event
                 // adds only its own step.
-                Point movement = new Point(e.Location.X - s_lastMouseLocation.X, e.Location.Y - s_lastMouseLocation.Y);
+                Point movement = new Point(e.Location.X - m_lastMouseLocation.X, e.Location.Y - m_lastMouseLocation.Y);
 
                 // 0.02 radians per pixel: a 50 pixel drag turns the terrain by one radian.
-                s_yaw += (float)(movement.X *0.02);
-                s_pitch += (float)(movement.Y *0.02);
+                m_yaw += (float)(movement.X *0.02);
+                m_pitch += (float)(movement.Y *0.02);
 
                 // activate 3D rendering
                 Aardvark.Kernel.NeedProcessing = true;
 
                 // Updating the last location is what keeps each step incremental; without it
                 // rotation would grow with every event.
-                s_lastMouseLocation = e.Location;
+                m_lastMouseLocation = e.Location;
             }
         }
 
@@ -148,20 +148,20 @@ namespace FractalTerrainDemo
         {
             if (e.Button == MouseButtons.Left)
             {
-                s_leftMouseDown = false;
+                m_leftMouseDown = false;
             }
         }
 
         public void MouseWheel(object sender, MouseEventArgs e)
         {
-            // Float division because s_cameraSpeed is a float; an int divisor would drop every
+            // Float division because m_cameraSpeed is a float; an int divisor would drop every
             // step below one notch to zero.
-            s_cameraDistance += e.Delta / s_cameraSpeed;
+            m_cameraDistance += e.Delta / m_cameraSpeed;
             // Keeps the camera in front of the origin: a step that would reach it or pass through
             // to the other side is undone.
-            if (s_cameraDistance <= 0)
+            if (m_cameraDistance <= 0)
             {
-                s_cameraDistance -= e.Delta / s_cameraSpeed;
+                m_cameraDistance -= e.Delta / m_cameraSpeed;
             }
 
             // activate 3D rendering
