@@ -436,30 +436,30 @@ namespace Aardvark.GPU.DX9 {
 
             // The vertex count feeding the primitive count is the index count when indices exist,
             // otherwise the position count; other arrays are assumed to match the position count.
-            Int32 primitives = HasIndices ? this.Indices.Length : this.Positions.Length;
+            Int32 vertexCount = HasIndices ? this.Indices.Length : this.Positions.Length;
 
             // Derives primitives from vertices per mode, e.g. 7 vertices give 7 points, 3 lines, 6
             // strip segments, 2 triangles (remainder dropped) or 5 strip/fan triangles.
             switch(m_mode) {
                 case PrimitiveType.PointList:
-                    m_primitiveCount = primitives;
+                    m_primitiveCount = vertexCount;
                     break;
                 case PrimitiveType.LineList:
-                    m_primitiveCount = primitives / 2;
+                    m_primitiveCount = vertexCount / 2;
                     break;
                 case PrimitiveType.LineStrip:
                     // With zero vertices this goes negative, as do the strip and fan cases with
                     // fewer than two vertices.
-                    m_primitiveCount = primitives - 1;
+                    m_primitiveCount = vertexCount - 1;
                     break;
                 case PrimitiveType.TriangleList:
-                    m_primitiveCount = primitives / 3;
+                    m_primitiveCount = vertexCount / 3;
                     break;
                 case PrimitiveType.TriangleStrip:
-                    m_primitiveCount = primitives - 2;
+                    m_primitiveCount = vertexCount - 2;
                     break;
                 case PrimitiveType.TriangleFan:
-                    m_primitiveCount = primitives - 2;
+                    m_primitiveCount = vertexCount - 2;
                     break;
                 default:
                     throw new Exception();

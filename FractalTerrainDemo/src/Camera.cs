@@ -97,13 +97,13 @@ namespace FractalTerrainDemo
 
             // Columns are right, up and forward; up is not made orthogonal to the view direction,
             // so the basis is only orthonormal when they are perpendicular.
-            V3f v1 = new V3f(up);
-            v1.Normalize ();
-            V3f v2 = lookAt - pos;
-            v2.Normalize ();
-            V3f v3 = V3f.CrossProduct (v1, v2);
+            V3f up_dir = new V3f(up);
+            up_dir.Normalize ();
+            V3f view_dir = lookAt - pos;
+            view_dir.Normalize ();
+            V3f right_dir = V3f.CrossProduct (up_dir, view_dir);
             
-            to_world = new M33f(v3, v1, v2);
+            to_world = new M33f(right_dir, up_dir, view_dir);
         }
 
         /// <summary>

@@ -78,14 +78,14 @@ namespace FractalTerrainDemo {
 			}
 
 			l = new List<int[]>();
-			int[] pentagon1 = new int[] { 0, 1, 2, 3, 4, 5 };
+			int[] hexagon1 = new int[] { 0, 1, 2, 3, 4, 5 };
 			l.Clear();
-			l.Add(pentagon1);
+			l.Add(hexagon1);
 			// The same array twice must give the same triangles twice, with no deduplication.
-			l.Add(pentagon1); // add same polygon to polygons list twice
-			int[] expectedForPentagon = new int[] { 0, 1, 2, 0, 2, 3, 0, 3, 4, 0, 4, 5, 0, 1, 2, 0, 2, 3, 0, 3, 4, 0, 4, 5 };
+			l.Add(hexagon1); // add same polygon to polygons list twice
+			int[] expectedForHexagon = new int[] { 0, 1, 2, 0, 2, 3, 0, 3, 4, 0, 4, 5, 0, 1, 2, 0, 2, 3, 0, 3, 4, 0, 4, 5 };
 
-			Assert.AreEqual(expectedForPentagon, ft.triangulate(l), "triangulation of a pentagon");
+			Assert.AreEqual(expectedForHexagon, ft.triangulate(l), "triangulation of a hexagon");
 
 			int[] triangle1 = new int[] { 0, 1, 2 };
 			int[] triangle2 = new int[] { 6, 7, 8 };

@@ -176,10 +176,10 @@ namespace FractalTerrainDemo
 
                         // Dividing by the 2*delta span gives the slope; the 1 in Z keeps flat
                         // ground pointing straight up.
-                        V3f temp = new V3f(dh_x / (2 * delta), dh_y / (2 * delta), 1);
-                        temp.Normalize();
+                        V3f normal = new V3f(dh_x / (2 * delta), dh_y / (2 * delta), 1);
+                        normal.Normalize();
 
-                        normals[index(i, j)] = temp;
+                        normals[index(i, j)] = normal;
                     }
                 }
             }

@@ -26,7 +26,7 @@ namespace FractalTerrainDemo
     /// <summary>
     /// Maps each symbol to its alternative replacements; iterate picks one of them at random.
     /// </summary>
-    private Dictionary<char, string[]> V = new Dictionary<char, string[]>();
+    private Dictionary<char, string[]> productions = new Dictionary<char, string[]>();
     private string currentWord = "";
     private Stack<Position> positionStack;
     private V3f startingPosition;
@@ -192,17 +192,17 @@ namespace FractalTerrainDemo
     /// </summary>
     public void add(char character, string[] rules)
     {
-      if (V.ContainsKey(character))
+      if (productions.ContainsKey(character))
       {
-        V.Remove(character);
+        productions.Remove(character);
       }
 
-      V.Add(character, rules);
+      productions.Add(character, rules);
 
     }
     /// <summary>
-    /// Rewrites every symbol in parallel into a new word. A symbol missing from V throws
-    /// KeyNotFoundException.
+    /// Rewrites every symbol in parallel into a new word. A symbol missing from productions
+    /// throws KeyNotFoundException.
     /// </summary>
     public void iterate()
     {
@@ -210,7 +210,7 @@ namespace FractalTerrainDemo
       Console.WriteLine("Starting with " + currentWord);
       for (int i = 0; i < currentWord.Length; i++)
       {
-        string[] actions = V[currentWord[i]];
+        string[] actions = productions[currentWord[i]];
         // Next's upper bound is exclusive, so every alternative can be picked.
         int j = randomGenerator.Next(0, actions.Length);
         newWord += actions[j];
@@ -258,9 +258,9 @@ namespace FractalTerrainDemo
     /// <summary>
     /// Angles are kept in degrees: 180 gives π.
     /// </summary>
-    private double grad2rad(double grad)
+    private double deg2rad(double degrees)
     {
-      return (grad * Math.PI) / 180.0f;
+      return (degrees * Math.PI) / 180.0f;
     }
     /// <summary>
     /// Turtle state: position plus accumulated rotations in degrees about the X, Y and Z axes.
@@ -316,7 +316,7 @@ namespace FractalTerrainDemo
     /// The top of the stack is always the current turtle. It is popped for each symbol and pushed
     /// back after the symbol is handled.
     /// </summary>
-    private void interprete_current_word()
+    private void interpret_current_word()
     {
       init_stack();
       create_arrays();
@@ -332,15 +332,15 @@ namespace FractalTerrainDemo
           case 'f':
             // The rotation is rebuilt from the accumulated angles for each segment, so turns apply
             // to everything drawn after them.
-            orientation = M44d.Rotation(new V3d(1, 0, 0), grad2rad(lastPosition.xAngle))
-              * M44d.Rotation(new V3d(0, 1, 0), grad2rad(lastPosition.yAngle))
-              * M44d.Rotation(new V3d(0, 0, 1), grad2rad(lastPosition.zAngle));
+            orientation = M44d.Rotation(new V3d(1, 0, 0), deg2rad(lastPosition.xAngle))
+              * M44d.Rotation(new V3d(0, 1, 0), deg2rad(lastPosition.yAngle))
+              * M44d.Rotation(new V3d(0, 0, 1), deg2rad(lastPosition.zAngle));
             lastPosition = appendObject('f', lastPosition, orientation);
             break;
           case 'l':
-            orientation = M44d.Rotation(new V3d(1, 0, 0), grad2rad(lastPosition.xAngle))
-              * M44d.Rotation(new V3d(0, 1, 0), grad2rad(lastPosition.yAngle))
-              * M44d.Rotation(new V3d(0, 0, 1), grad2rad(lastPosition.zAngle));
+            orientation = M44d.Rotation(new V3d(1, 0, 0), deg2rad(lastPosition.xAngle))
+              * M44d.Rotation(new V3d(0, 1, 0), deg2rad(lastPosition.yAngle))
+              * M44d.Rotation(new V3d(0, 0, 1), deg2rad(lastPosition.zAngle));
             // A leaf does not advance the turtle, because the returned position is discarded.
             appendObject('l', lastPosition, orientation);
             break;
@@ -526,7 +526,7 @@ namespace FractalTerrainDemo
 
     public Mesh getMesh()
     {
-      interprete_current_word();
+      interpret_current_word();
 
 
       // Culling is disabled because the triangle winding in getGeometric is not consistent.

@@ -29,24 +29,24 @@ namespace FractalTerrainDemo
         }
 
         /// <summary>
-        /// stop is the current level; recursion ends once it reaches depth, so depth 0 yields only
+        /// level is the current one; recursion ends once it reaches depth, so depth 0 yields only
         /// the root.
         /// </summary>
-        private void create(SceneGraph node, V3f pos, float size, float radius, int stop)
+        private void create(SceneGraph node, V3f pos, float size, float radius, int level)
         {
             node.bounding_sphere = new Sphere(pos, radius);
 
-            if (stop >= depth)
+            if (level >= depth)
             {
                 return;
             }
 
             // Children are named by the sign of their x and y offset plus their level, in the
             // order the recursive calls below expect.
-            node.children.Add(new SceneGraph("++"+(stop+1)));
-            node.children.Add(new SceneGraph("-+"+(stop+1)));
-            node.children.Add(new SceneGraph("--"+(stop+1)));
-            node.children.Add(new SceneGraph("+-"+(stop+1)));
+            node.children.Add(new SceneGraph("++"+(level+1)));
+            node.children.Add(new SceneGraph("-+"+(level+1)));
+            node.children.Add(new SceneGraph("--"+(level+1)));
+            node.children.Add(new SceneGraph("+-"+(level+1)));
 
             // Halving both size and radius keeps each child's sphere scaled the same way as its
             // parent's.
@@ -57,22 +57,22 @@ namespace FractalTerrainDemo
                    pos+new V3f(new_size, new_size, 0),
                    new_size,
                    new_radius,
-                   stop+1);
+                   level+1);
             create((SceneGraph) node.children[1],
                    pos+new V3f(-new_size, new_size, 0),
                    new_size,
                    new_radius,
-                   stop+1);
+                   level+1);
             create((SceneGraph) node.children[2],
                    pos+new V3f(-new_size, -new_size, 0),
                    new_size,
                    new_radius,
-                   stop+1);
+                   level+1);
             create((SceneGraph) node.children[3],
                    pos+new V3f(new_size, -new_size, 0),
                    new_size,
                    new_radius,
-                   stop+1);
+                   level+1);
         }
     }
 }

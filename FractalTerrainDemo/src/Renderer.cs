@@ -29,7 +29,7 @@ namespace FractalTerrainDemo {
         private Surface renderSurface; // the application provided surface to render to
         private RenderToSurface rts;
 
-        private bool mirror = false;
+        private bool mirror_initialized = false;
         public Microsoft.DirectX.Matrix m_matReflect;
 
         //field for SLC
@@ -113,7 +113,7 @@ namespace FractalTerrainDemo {
 
         private void init_mirror(Device device) {
 			// This runs on every frame but builds the render targets and nodes only once.
-			if (this.mirror) return;
+			if (this.mirror_initialized) return;
 
             // init helper texture
             rts = new RenderToSurface(device, renderSurfaceSize, renderSurfaceSize, Format.X8R8G8B8, true, DepthFormat.D16);
@@ -194,7 +194,7 @@ namespace FractalTerrainDemo {
             scenegraph.children.Add(m);
 			scenegraph.children.Add(nix);
 			scene["mirror"] = m;
-			this.mirror = true;
+			this.mirror_initialized = true;
 		}
 
         public void setup_mirror(V3f[] m_Vertices) {
@@ -291,23 +291,23 @@ namespace FractalTerrainDemo {
 			scenegraph.render(device);
 
 			// sphere on columbus ring
-            if (s == null) {
+            if (sphere == null) {
                 // The device material is saved once at sphere creation and restored after each
                 // sphere draw.
                 defaultMaterial = device.Material;
-                s = Microsoft.DirectX.Direct3D.Mesh.Sphere(device, 1, 10, 10);
+                sphere = Microsoft.DirectX.Direct3D.Mesh.Sphere(device, 1, 10, 10);
             }
-			Matrix mx2 = Matrix.Identity;
+			Matrix sphere_transform = Matrix.Identity;
 			// The sphere is translated 40 out and then spun about Z and Y, so it moves on a tilted
 			// ring at twice and five times the camera rate.
-			mx2.Multiply(Matrix.Translation(new Vector3(40, 0, 0)));
-			mx2.Multiply(Matrix.RotationZ(5*camera_rotation));
-			mx2.Multiply(Matrix.RotationY(2 * camera_rotation));
+			sphere_transform.Multiply(Matrix.Translation(new Vector3(40, 0, 0)));
+			sphere_transform.Multiply(Matrix.RotationZ(5*camera_rotation));
+			sphere_transform.Multiply(Matrix.RotationY(2 * camera_rotation));
 
-			device.Transform.World = mx2;
+			device.Transform.World = sphere_transform;
 			
 			// The point light follows the sphere, so the glow moves with it.
-			lights[1].position = new V3f(mx2.M41, mx2.M42, mx2.M43);
+			lights[1].position = new V3f(sphere_transform.M41, sphere_transform.M42, sphere_transform.M43);
 			lights[1].direction = lights[1].position.Normalized();
             Material mtrl = new Material();
             mtrl.Emissive = Color.Red;
@@ -316,7 +316,7 @@ namespace FractalTerrainDemo {
             // Both stages are unbound so the mirror textures do not tint the sphere.
             device.SetTexture(0, null);
             device.SetTexture(1, null);
-            s.DrawSubset(0);
+            sphere.DrawSubset(0);
             device.Material = defaultMaterial;
 		}
 
@@ -364,13 +364,12 @@ namespace FractalTerrainDemo {
 					Microsoft.DirectX.Vector3 look_direction = eye - reflect;
 
 					look_direction.Normalize();
-					Microsoft.DirectX.Vector3 test1 = Microsoft.DirectX.Vector3.Cross(look_direction, -m_vecMirrorUp);
-					test1 = Microsoft.DirectX.Vector3.Cross(look_direction, test1);
-					test1.Normalize();
-					lookAt = test1;
+					Microsoft.DirectX.Vector3 reflect_up = Microsoft.DirectX.Vector3.Cross(look_direction, -m_vecMirrorUp);
+					reflect_up = Microsoft.DirectX.Vector3.Cross(look_direction, reflect_up);
+					reflect_up.Normalize();
 					// The mirrored eye looks toward the real eye, with an up vector orthogonal to
 					// the view built from the mirror's up axis.
-					device.Transform.View = Matrix.LookAtLH(reflect, eye, lookAt);
+					device.Transform.View = Matrix.LookAtLH(reflect, eye, reflect_up);
 
 					Microsoft.DirectX.Matrix m_matMirrorOnScreen;
 					m_matMirrorOnScreen = Microsoft.DirectX.Matrix.Multiply(g_matMirrorOnXY, m_matViewRot);
@@ -405,13 +404,13 @@ namespace FractalTerrainDemo {
 			}
 
             Aardvark.Kernel.CommandQueue.Enqueue(new GeneralPurposeCommand(delegate (Aardvark.Command.CommandQueue q){
-                SceneGraph shadow = (SceneGraph)scene["cameras"];
-                shadow.children.Clear();
+                SceneGraph frustums = (SceneGraph)scene["cameras"];
+                frustums.children.Clear();
                 foreach (KeyValuePair<string, Camera> entry in cameras) {
                     Camera cam = entry.Value;
                     MeshNode mn = new MeshNode(entry.Key);
                     mn.set_mesh(cam.get_mesh());
-                    shadow.children.Add(mn);
+                    frustums.children.Add(mn);
                 }
                 // This flags the kernel to process again so the new frustum meshes get drawn.
                 Aardvark.Kernel.NeedProcessing = true;
@@ -453,7 +452,7 @@ namespace FractalTerrainDemo {
             }
             return min;
         }
-        public Microsoft.DirectX.Direct3D.Mesh s;
+        public Microsoft.DirectX.Direct3D.Mesh sphere;
         public Material defaultMaterial;
     }
 }

@@ -53,7 +53,7 @@ namespace FractalTerrainDemo
             }
         }
 
-        private int terrainTypResolution;
+        private int terrainTypeResolution;
 
         private int tileResolution;
         public int TileResolution
@@ -103,13 +103,13 @@ namespace FractalTerrainDemo
                         // Pixel coordinates are scaled down to the 256 pixel bitmap size.
                         C3b c = t.getColor(getTerrainIndex(x), getTerrainIndex(y));
 
-                        float visb = t.getVisibility(height);
+                        float visibility = t.getVisibility(height);
 
                         // Each channel is cast to byte and added as a byte, so sums over 255 wrap
                         // instead of saturating.
-                        c0.R += (byte)(visb * c.R);
-                        c0.G += (byte)(visb * c.G);
-                        c0.B += (byte)(visb * c.B);
+                        c0.R += (byte)(visibility * c.R);
+                        c0.G += (byte)(visibility * c.G);
+                        c0.B += (byte)(visibility * c.B);
                     }
 
                     bitmap.SetPixel(x, y, Color.FromArgb(c0.R, c0.G, c0.B));
@@ -125,12 +125,12 @@ namespace FractalTerrainDemo
 
         private int getTerrainIndex(int index)
         {
-            return (int)(index * (float)((float)this.terrainTypResolution /(float) this.tileResolution));
+            return (int)(index * (float)((float)this.terrainTypeResolution /(float) this.tileResolution));
         }
 
         private void load_default_values()
         {
-            terrainTypResolution = 256;
+            terrainTypeResolution = 256;
             tileResolution = 512;
             tileCount = 1;
 
@@ -158,25 +158,25 @@ namespace FractalTerrainDemo
 
 
         public void addTerrainType
-            (String terrainTyp, float lower, float upper)
+            (String filename, float lower, float upper)
         {
             Bitmap b;
             try
             {
-                b = new Bitmap(terrainTyp);
+                b = new Bitmap(filename);
             }
             catch (ArgumentException e)
             {
-                System.Console.WriteLine(terrainTyp);
+                System.Console.WriteLine(filename);
 
-                throw new Exception("Filename not valid: " + terrainTyp, e);
+                throw new Exception("Filename not valid: " + filename, e);
             }
-            // Every bitmap must be exactly terrainTypResolution square, because getTerrainIndex
+            // Every bitmap must be exactly terrainTypeResolution square, because getTerrainIndex
             // assumes that size.
-            if (b.Width != terrainTypResolution || b.Height != terrainTypResolution)
+            if (b.Width != terrainTypeResolution || b.Height != terrainTypeResolution)
             {
                 b.Dispose();
-                throw new InvalidCallException("The Bitmap " + terrainTyp +
+                throw new InvalidCallException("The Bitmap " + filename +
                     " has not a valid resolution! (" + tileResolution + ")");
             }
 
