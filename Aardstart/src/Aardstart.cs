@@ -252,7 +252,7 @@ namespace Aardstart
 		public void create_terrain() {
 			int order = 8;
 			// With order 8, max = 2^7 = 128.
-			float max = (float)Math.Pow(2.0, (double)(order - 1));
+			float max = (float)Math.Pow(2.0, order - 1);
 			FractalTerrain2 ft = new FractalTerrain2(order);
 			ft.global_weight = 0.3f;
 			ft.delta         = 0.5f;

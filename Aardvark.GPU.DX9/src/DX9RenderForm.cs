@@ -104,7 +104,7 @@ namespace Aardvark.GPU.DX9
         /// </summary>
         public float AspectRatio
         {
-            get { return (float)this.Width / (float)this.Height; }
+            get { return (float)this.Width / this.Height; }
         }
 
         public void Init()

@@ -50,7 +50,7 @@ namespace FractalTerrainDemo
             this.n = n;
             // n=3 gives 8 cells per side and a 9x9 grid.
             int number_of_sides = (int) Math.Pow(2, n);
-            this.global_weight = (float) 0.09;
+            this.global_weight = 0.09f;
             this.grid_size = number_of_sides + 1;
             // The grid spans [0,1] in x and y.
             this.delta = 1.0f / number_of_sides;

@@ -133,7 +133,7 @@ namespace FractalTerrainDemo {
             mirror.normalArray = new V3f[4];
 
             // Zero alpha with white RGB keeps vertex color neutral for the modulate stages.
-            C4b nocol = new C4b((byte)255, (byte)255, (byte)255, (byte)0);
+            C4b nocol = new C4b(255, 255, 255, 0);
             mirror.colorArray = new C4b[] { nocol, nocol, nocol, nocol };
 			mirror.textureCoordinates2 = new V2f[] { new V2f(1.0f, 0.0f), new V2f(0.0f, 0.0f), new V2f(0.0f, 1.0f), new V2f(1.0f, 1.0f) };
 			// Bump coordinates tile 5 times across the plane, while the reflection coordinates
@@ -400,7 +400,7 @@ namespace FractalTerrainDemo {
 			// children.
 			if (!scene.ContainsKey("cameras")) {
 				scene["cameras"] = new SceneGraph("Renderer.cameras");
-				scenegraph.children.Add(((SceneGraph)scene["cameras"]));
+				scenegraph.children.Add((SceneGraph)scene["cameras"]);
 			}
 
             Aardvark.Kernel.CommandQueue.Enqueue(new GeneralPurposeCommand(delegate (Aardvark.Command.CommandQueue q){

@@ -125,7 +125,7 @@ namespace FractalTerrainDemo
 
         private int getTerrainIndex(int index)
         {
-            return (int)(index * (float)((float)this.terrainTypeResolution /(float) this.tileResolution));
+            return (int)(index * ((float)this.terrainTypeResolution / this.tileResolution));
         }
 
         private void load_default_values()
