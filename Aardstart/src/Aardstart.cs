@@ -49,7 +49,7 @@ namespace Aardstart
 			init_python();
 
 			console.Show();
-			Demo p = new Demo(renderer);
+			new Demo(renderer);
 			
 			Kernel.OnRendering +=
 				new System.EventHandler(Kernel_OnRendering);
@@ -244,9 +244,7 @@ namespace Aardstart
 				create_terrain();
 
 
-				string filename = "soundtrack.mp3";
-				Audio Mp3Audio = new Audio(filename);
-				Mp3Audio.Play();
+				new Audio("soundtrack.mp3").Play();
 			}).Start();
 		}
 		public void create_terrain() {
@@ -359,8 +357,7 @@ namespace Aardstart
 								// The light direction is re-encoded on every draw so that moving
 								// light 1 with the keys shows up at once in the bump shading
 								// through the texture factor.
-								int key = VectorToRGB( (renderer.lights[1].position).Normalized() );
-								device.RenderState.TextureFactor = key;
+								device.RenderState.TextureFactor = VectorToRGB(renderer.lights[1].position.Normalized());
 							};
 					MeshNode b = new MeshNode("bump");
 					b.set_mesh(m);
@@ -372,9 +369,8 @@ namespace Aardstart
 			}).Start();
 		}
 		public void create_LSystem(double angle, double radius, double skew) {
-			V3d starting = new V3d(0, 0, 0);
 			LSystem system = LSystem.get_system(2);
-			system.StartingPosition = (V3f)starting;
+			system.StartingPosition = new V3f(0, 0, 0);
 			system.Size = 1.0;
 			system.Dimension = 0.05;
 			system.iterate();

@@ -404,18 +404,15 @@ namespace FractalTerrainDemo
         // source: http://www.gamedev.org/reference/articles/article1897.asp
         public float get_height(float fx, float fy)
         {
-            float xcoor = fx;
-            float ycoor = fy;
-
             // Integer casts truncate toward zero, so coordinates from -1 to 1 all fall in cell 0;
             // below that get_height throws.
-            int gridx1 = (int)xcoor;
-            int gridx2 = (int)(xcoor + 1);
-            int gridy1 = (int)ycoor;
-            int gridy2 = (int)(ycoor + 1);
+            int gridx1 = (int)fx;
+            int gridx2 = (int)(fx + 1);
+            int gridy1 = (int)fy;
+            int gridy2 = (int)(fy + 1);
 
-            float xWeight = xcoor - gridx1;
-            float yWeight = ycoor - gridy1;
+            float xWeight = fx - gridx1;
+            float yWeight = fy - gridy1;
 
             // Clamping lets the last column and row be sampled without going out of bounds.
             if (gridx2 >= grid_size) gridx2 = grid_size-1;

@@ -154,10 +154,9 @@ namespace FractalTerrainDemo {
                 // bump mapping setup for current state
                 device2.RenderState.Lighting = true;
 
-				int col = VectorToRGB(new V3f(0.2, -0.2, 1.0));
 				// This sets the factor through the outer device captured here, not through
 				// device2.
-				device.RenderState.TextureFactor = col;
+				device.RenderState.TextureFactor = VectorToRGB(new V3f(0.2, -0.2, 1.0));
 			};
 
             // use render texture for texture creation
@@ -407,9 +406,8 @@ namespace FractalTerrainDemo {
                 SceneGraph frustums = (SceneGraph)scene["cameras"];
                 frustums.children.Clear();
                 foreach (KeyValuePair<string, Camera> entry in cameras) {
-                    Camera cam = entry.Value;
                     MeshNode mn = new MeshNode(entry.Key);
-                    mn.set_mesh(cam.get_mesh());
+                    mn.set_mesh(entry.Value.get_mesh());
                     frustums.children.Add(mn);
                 }
                 // This flags the kernel to process again so the new frustum meshes get drawn.

@@ -104,8 +104,7 @@ namespace FractalTerrainDemo
             {
                 list.Add(t);
             });
-            T[][] a = list.ToArray();
-            return new Ring<T[]>(a);
+            return new Ring<T[]>(list.ToArray());
         }
     }
 }

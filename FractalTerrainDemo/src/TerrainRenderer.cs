@@ -69,8 +69,6 @@ namespace FractalTerrainDemo
         /// </summary>
         public void add_geometry(Mesh mesh)
         {
-            Device device = DX9Device.Device;
-
             geometry.Add(MeshNode.compile_geometry(mesh));
 
             Aardvark.Kernel.NeedProcessing = true;
@@ -107,8 +105,7 @@ namespace FractalTerrainDemo
             foreach (ISimpleGeometricSet innerGeometry in geometry)
             {
                 // The cast throws if a geometry set of another kind is ever put in the list.
-                DX9SimpleGeometricSet dx9Geometry = (DX9SimpleGeometricSet)innerGeometry;
-				dx9Geometry.Render();
+                ((DX9SimpleGeometricSet)innerGeometry).Render();
             }
         }
 

@@ -140,10 +140,8 @@ namespace FractalTerrainDemo
 
             // The upper bounds of the bands run from minHeight to maxHeight, so the weights of
             // neighbouring bands add up to one at every height of the terrain.
-            float maxDistributionHeight = terrain.maxHeight;
-
             // Four equal bands: with heights from 0.1 to 0.4 each band is 0.1 high.
-            float rangeHeights = (maxDistributionHeight - terrain.minHeight) / (filenames.Length - 1);
+            float rangeHeights = (terrain.maxHeight - terrain.minHeight) / (filenames.Length - 1);
 
             float startHeight = terrain.minHeight - rangeHeights;
             for (int i = 0; i < filenames.Length; i++)
@@ -180,11 +178,7 @@ namespace FractalTerrainDemo
                     " has not a valid resolution! (" + tileResolution + ")");
             }
 
-            TerrainType r = new TerrainType(b,
-                lower,
-                upper);
-
-            this.terrainTypes.Add(r);
+            this.terrainTypes.Add(new TerrainType(b, lower, upper));
         }
 
 
