@@ -327,10 +327,7 @@ namespace FractalTerrainDemo {
 				delegate(Aardvark.Command.CommandQueue q) {
 					((MeshNode)scene["mirror"]).active = false;
 
-					Microsoft.DirectX.Vector3 up, lookAt, eye;
-					up = -new Microsoft.DirectX.Vector3(camera.up.X, camera.up.Y, camera.up.Z);
-					lookAt = new Microsoft.DirectX.Vector3(camera.lookAt.X, camera.lookAt.Y, camera.lookAt.Z);
-					eye = new Microsoft.DirectX.Vector3(camera.pos.X, camera.pos.Y, camera.pos.Z);
+					Microsoft.DirectX.Vector3 eye = new Microsoft.DirectX.Vector3(camera.pos.X, camera.pos.Y, camera.pos.Z);
 
 					Microsoft.DirectX.Vector3 posA = eye - m_vecMirrorTL;
 					double distance = Microsoft.DirectX.Vector3.Dot(posA, m_vecMirrorNormal);
